@@ -38,7 +38,7 @@ namespace BriroZa
 			}
 
 			// Web root folder was not configured, return the folder where this program resides
-			return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Replace("file:\\", string.Empty);
+			return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 		}
 
 		/// <summary>

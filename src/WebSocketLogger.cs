@@ -97,29 +97,27 @@ namespace BriroZa
         public void Information(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            // The line goes to whatever listeners are registered at this moment. After the first
-            // call, tr2 is the only one.
-            Trace.TraceInformation(format, args);
             Trace.Listeners.Clear();    // clears all existing trace listeners
             Trace.Listeners.Add(tr2);           // set desired trace listener
+            Trace.TraceInformation(format, args);
             Trace.Flush();              // flush output
         }
 
         public void Warning(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            Trace.TraceWarning(format, args);
             Trace.Listeners.Clear();    // clears all existing trace listeners
             Trace.Listeners.Add(tr2);           // set desired trace listener
+            Trace.TraceWarning(format, args);
             Trace.Flush();              // flush output
         }
 
         public void Error(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            Trace.TraceError(format, args);
             Trace.Listeners.Clear();    // clears all existing trace listeners
             Trace.Listeners.Add(tr2);           // set desired trace listener
+            Trace.TraceError(format, args);
             Trace.Flush();              // flush output
         }
 

@@ -1,0 +1,18 @@
+using System.IO;
+using System.Net.Sockets;
+using WebSockets.Common;
+using WebSockets.Server.Http;
+
+namespace BriroZa.ozel
+{
+    /// <summary>
+    /// Serves the EL service pages: the path without its prefix, from the web root.
+    /// </summary>
+    class OZELHttpService : HttpService
+    {
+        public OZELHttpService(Stream stream, TcpClient tcpClient, string path, int prefixLength, string webRoot, IWebSocketLogger logger)
+            : base(stream, path.Substring(prefixLength), webRoot, logger)
+        {
+        }
+    }
+}
