@@ -138,6 +138,8 @@ namespace BriroZa
                 return "<NULL>";
             if (numberOfChars < -1)
                 throw (new Exception( "A malformed string has been read in a data input stream."));
+            if (numberOfChars > (stream.Length - stream.Position) / 2)
+                throw (new Exception( "A malformed string has been read in a data input stream."));
 
             bytearray = new byte[numberOfChars * 2];
             oldPos = stream.Position;
