@@ -252,7 +252,8 @@ namespace BriroZa
             
             if (!string.IsNullOrEmpty(m_strParamPath))
             {
-                if (File.Exists(m_strParamPath))
+                // Only a file directly in the temp folder, where the service writes the parameters, is deleted
+                if (File.Exists(m_strParamPath) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(m_strParamPath)), Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     File.Delete(m_strParamPath);
                     _logger.Information(this.GetType(), "Parma File Delete!!!");

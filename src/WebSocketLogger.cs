@@ -97,28 +97,37 @@ namespace BriroZa
         public void Information(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            Trace.Listeners.Clear();    // clears all existing trace listeners
-            Trace.Listeners.Add(tr2);           // set desired trace listener
-            Trace.TraceInformation(format, args);
-            Trace.Flush();              // flush output
+            lock (tr2)
+            {
+                Trace.Listeners.Clear();    // clears all existing trace listeners
+                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.TraceInformation(format, args);
+                Trace.Flush();              // flush output
+            }
         }
 
         public void Warning(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            Trace.Listeners.Clear();    // clears all existing trace listeners
-            Trace.Listeners.Add(tr2);           // set desired trace listener
-            Trace.TraceWarning(format, args);
-            Trace.Flush();              // flush output
+            lock (tr2)
+            {
+                Trace.Listeners.Clear();    // clears all existing trace listeners
+                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.TraceWarning(format, args);
+                Trace.Flush();              // flush output
+            }
         }
 
         public void Error(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            Trace.Listeners.Clear();    // clears all existing trace listeners
-            Trace.Listeners.Add(tr2);           // set desired trace listener
-            Trace.TraceError(format, args);
-            Trace.Flush();              // flush output
+            lock (tr2)
+            {
+                Trace.Listeners.Clear();    // clears all existing trace listeners
+                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.TraceError(format, args);
+                Trace.Flush();              // flush output
+            }
         }
 
         public void Error(Type type, Exception exception)

@@ -37,6 +37,12 @@ namespace BriroZa.Tests
             Messages.Deliver(window, 501, Messages.Payload(4321, paramFile));
             Messages.Deliver(window, 101, Messages.Payload("777"));
             Assert.False(File.Exists(paramFile));
+            // A file outside the temp folder is not a parameter file, and stays
+            string otherFile = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "other.txt");
+            File.WriteAllText(otherFile, "");
+            Messages.Deliver(window, 501, Messages.Payload(4321, otherFile));
+            Messages.Deliver(window, 101, Messages.Payload("777"));
+            Assert.True(File.Exists(otherFile));
 
             string[] replies = Launcher.Ask("/ozrvservice",
                 Launcher.Command("event", "rv2"), Launcher.Command("event", "rv2"), Launcher.Command("event", "rv2"),
