@@ -16,14 +16,14 @@ namespace BriroZa
         /// a lock on this table.
         /// </summary>
         private Hashtable m_eventMap = new Hashtable();
-        public TextWriterTraceListener tr2;
+        public TextWriterTraceListener m_traceListener;
         public WebSocketLogger()
         {
             int sessionId = Process.GetCurrentProcess().SessionId;
             string fileName = string.Format("briroza_{0}.log", sessionId);
             // File.CreateText overwrites any existing file, so each start of the launcher
             // truncates the log for its Windows session.
-            tr2 = new TextWriterTraceListener(File.CreateText(Path.GetTempPath() + fileName));
+            m_traceListener = new TextWriterTraceListener(File.CreateText(Path.GetTempPath() + fileName));
         }
         public void AddParam(ConnectionDetailType type, string id, string strParam)
         {
@@ -97,10 +97,10 @@ namespace BriroZa
         public void Information(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            lock (tr2)
+            lock (m_traceListener)
             {
                 Trace.Listeners.Clear();    // clears all existing trace listeners
-                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.Listeners.Add(m_traceListener);           // set desired trace listener
                 Trace.TraceInformation(format, args);
                 Trace.Flush();              // flush output
             }
@@ -109,10 +109,10 @@ namespace BriroZa
         public void Warning(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            lock (tr2)
+            lock (m_traceListener)
             {
                 Trace.Listeners.Clear();    // clears all existing trace listeners
-                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.Listeners.Add(m_traceListener);           // set desired trace listener
                 Trace.TraceWarning(format, args);
                 Trace.Flush();              // flush output
             }
@@ -121,10 +121,10 @@ namespace BriroZa
         public void Error(Type type, string format, params object[] args)
         {
             format = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + " :  " + format;
-            lock (tr2)
+            lock (m_traceListener)
             {
                 Trace.Listeners.Clear();    // clears all existing trace listeners
-                Trace.Listeners.Add(tr2);           // set desired trace listener
+                Trace.Listeners.Add(m_traceListener);           // set desired trace listener
                 Trace.TraceError(format, args);
                 Trace.Flush();              // flush output
             }
