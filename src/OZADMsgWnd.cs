@@ -141,7 +141,6 @@ namespace BriroZa
             int ch1;
             int ch2;
             var read_buffer = new byte[nLen * 2];
-            var pos = stream.Position;
             stream.Read(read_buffer, 0, nLen * 2);
             var strb = new StringBuilder();
             for (int i = 0; i < nLen; i++)

@@ -122,7 +122,6 @@ namespace BriroZa
 
             int c1, c2;
             byte[] bytearr = new byte[n * 2];
-            long readposition = stream.Position;
             stream.Read(bytearr, 0, n * 2);
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < n; i++)

@@ -130,7 +130,6 @@ namespace BriroZa
         {
             int numberOfChars;
             byte[] bytearray;
-            long oldPos = 0;
 
             numberOfChars = readInt(stream) ;
 
@@ -142,7 +141,6 @@ namespace BriroZa
                 throw (new Exception( "A malformed string has been read in a data input stream."));
 
             bytearray = new byte[numberOfChars * 2];
-            oldPos = stream.Position;
             stream.Read(bytearray, 0, numberOfChars * 2);
 
             int ch1;
@@ -394,8 +392,7 @@ namespace BriroZa
                         {
                             #region Event: OZ웹뷰어 전용 이벤트 수신 코드
                             #region event: 레이블디자이너 전용 이벤트 수신 코드
-                            COPYSTRVU_ stEventInfo = new COPYSTRVU_();
-                            stEventInfo = (COPYSTRVU_)Marshal.PtrToStructure(cdsCopyData.lpData, typeof(COPYSTRVU_));
+                            COPYSTRVU_ stEventInfo = (COPYSTRVU_)Marshal.PtrToStructure(cdsCopyData.lpData, typeof(COPYSTRVU_));
                             string strEventKey = stEventInfo.strEventKey;                        
                             var strCommand = stEventInfo.command;
 
@@ -510,11 +507,8 @@ namespace BriroZa
                                 byte* byTemp = (byte*)cdsCopyData.lpData.ToPointer();
                                 UnmanagedMemoryStream stream = new UnmanagedMemoryStream( byTemp, cdsCopyData.cbData );
 
-                                int nTempIndex = 0;
                                 int ch1 = stream.ReadByte();
-                                nTempIndex++;
                                 int ch2 = stream.ReadByte();
-                                nTempIndex++;
                                 int liLength = (ch1 << 8) + (ch2);
 
                                 if (liLength == 0xffff)
@@ -524,7 +518,6 @@ namespace BriroZa
                                     stream.Read(byLongJsonByte, 0, 4);
 
                                     liLength = (((byLongJsonByte[0] & 0xff) << 24) + ((byLongJsonByte[1] & 0xff) << 16) + ((byLongJsonByte[2] & 0xff) << 8) + (byLongJsonByte[3] & 0xff));
-                                    nTempIndex+=4;
                                 }
 
                                 byte[] body = new byte[liLength];
@@ -551,8 +544,7 @@ namespace BriroZa
                         }
                         else if ((int)cdsCopyData.dwData == 200)
                         {
-                            COPYSTRVU_ stEventInfo = new COPYSTRVU_();
-                            stEventInfo = (COPYSTRVU_)Marshal.PtrToStructure(cdsCopyData.lpData, typeof(COPYSTRVU_));
+                            COPYSTRVU_ stEventInfo = (COPYSTRVU_)Marshal.PtrToStructure(cdsCopyData.lpData, typeof(COPYSTRVU_));
                             if (stEventInfo.command == "OZExitCommandEx" )
                             {
                                 RemoveEvent(stEventInfo.param1);                                

@@ -27,10 +27,9 @@ namespace BriroZa
         }
         public void AddParam(ConnectionDetailType type, string id, string strParam)
         {
-            Dictionary<string, string> dictionary = null;
             lock (m_eventMap)
             {
-                dictionary = null;
+                Dictionary<string, string> dictionary;
                 if (m_eventMap.ContainsKey(type))
                 {
                     dictionary = (Dictionary<string, string>)m_eventMap[type];
