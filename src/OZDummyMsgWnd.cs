@@ -256,7 +256,7 @@ namespace BriroZa
                     case  WM_COPYDATA:
                     {
                         COPYDATASTRUCT copyData = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
-                        if (((IntPtr)copyData.dwData).ToInt32() == 501)
+                        if (copyData.dwData.ToInt32() == 501)
                         {
                             byte[] buf= new byte[copyData.cbData];
 
@@ -267,7 +267,7 @@ namespace BriroZa
                             m_dwProcessID = readInt(ms);
 
                         }
-                        if (((IntPtr)copyData.dwData).ToInt32() == 101)
+                        if (copyData.dwData.ToInt32() == 101)
                         {
                             byte[] buf= new byte[copyData.cbData];
 
